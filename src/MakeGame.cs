@@ -111,6 +111,8 @@ public class MakeGame : MonoBehaviour
 
             if (startEngine != null)
             {
+                LuxAudioPlayer.Instance.PlaySound(startEngine);
+                keyState.sprite2D = startMotor;
             }
         }
     }

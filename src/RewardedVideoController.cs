@@ -82,6 +82,9 @@ public class RewardedVideoController : MonoBehaviour
         // RewardedVideoController.Instance.
         Instance = this;
 
+        if (clearPrefsOnStart)
+            PlayerPrefs.DeleteAll();
+
         AdMob.OnRewardedVideoShown += PlaySuccess;
         AdMob.OnRewardedVideoShown += CloseRewardDialog;
         AdMob.OnRewardedVideoShown += CloseSimpleLockDialog;
