@@ -275,7 +275,7 @@ public class JobTests
     public void Driving_taps_wait_for_the_engine_and_turns_stay_between_the_outer_lanes()
     {
         OpenGame();
-        Run("MakeGame ChangeSpeedMovement", "MakeGame Open 2", "MakeGame ChangeSpeedMovement", "wait 0.1");
+        Run("MakeGame Open 2", "MakeGame ChangeSpeedMovement", "wait 0.1");
         Assert.Equal("move_off", Find("Transmission").GetComponent<UI2DSprite>().sprite2D.name);
 
         Run("wait 0.1", "MakeGame SelectTurnLeft", "wait 0.5");
