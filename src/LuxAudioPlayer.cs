@@ -19,6 +19,7 @@ public class LuxAudioPlayer : MonoBehaviour
 
     private float delayedLoopPlay = 0;
     private AudioClip delayedLoopClip;
+    private string delayedLoopPostfix;
 
     private AudioClip delayedClip;
 
@@ -48,7 +49,7 @@ public class LuxAudioPlayer : MonoBehaviour
             if (delayedLoopPlay <= 0)
             {
                 delayedLoopPlay = 0;
-                PlayLoopSound(delayedLoopClip);
+                PlayLoopSound(delayedLoopClip, 0, delayedLoopPostfix);
             }
         }
     }
@@ -92,7 +93,7 @@ public class LuxAudioPlayer : MonoBehaviour
     /// <summary>
     /// An empty postfix uses the shared loop source and does nothing if it is already playing; any
     /// other postfix creates a separate looping child object; a nonzero delay only schedules the
-    /// clip.
+    /// clip with its postfix.
     /// </summary>
     public void PlayLoopSound(AudioClip clip, float delay = 0, string postfix = "")
     {
@@ -120,6 +121,7 @@ public class LuxAudioPlayer : MonoBehaviour
                 {
                     delayedLoopPlay = delay;
                     delayedLoopClip = clip;
+                    delayedLoopPostfix = postfix;
                     canStop = true;
                 }
             }

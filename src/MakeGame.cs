@@ -166,7 +166,7 @@ public class MakeGame : MonoBehaviour
         {
             if (currentSpeed > 0)
             {
-                currentSpeed -= Time.deltaTime * 50;
+                currentSpeed = Mathf.Clamp(currentSpeed - Time.deltaTime * 50, 0, maxSpeed);
             }
             else
             {

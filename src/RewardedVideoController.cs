@@ -59,7 +59,24 @@ public class RewardedVideoController : MonoBehaviour
     }
 
     /// <summary>
-    /// Undoes every AdMob subscription made in Awake; without this the static events would keep
+    /// Subscribes to the AdMob events each time the controller is enabled; OnDisable undoes it.
+    /// </summary>
+    void OnEnable()
+    {
+        AdMob.OnRewardedVideoShown += PlaySuccess;
+        AdMob.OnRewardedVideoShown += CloseRewardDialog;
+        AdMob.OnRewardedVideoShown += CloseSimpleLockDialog;
+        AdMob.OnRewardedVideoShown += CloseShopLockDialog;
+
+
+        AdMob.OnRewardedVideoNotShown += PlayDeny;
+        AdMob.OnRewardedVideoNotShown += CloseRewardDialog;
+        AdMob.OnRewardedVideoNotShown += CloseSimpleLockDialog;
+        AdMob.OnRewardedVideoNotShown += CloseShopLockDialog;
+    }
+
+    /// <summary>
+    /// Undoes every AdMob subscription made in OnEnable; without this the static events would keep
     /// calling into a disabled or destroyed controller.
     /// </summary>
     void OnDisable()
@@ -84,17 +101,6 @@ public class RewardedVideoController : MonoBehaviour
 
         if (clearPrefsOnStart)
             PlayerPrefs.DeleteAll();
-
-        AdMob.OnRewardedVideoShown += PlaySuccess;
-        AdMob.OnRewardedVideoShown += CloseRewardDialog;
-        AdMob.OnRewardedVideoShown += CloseSimpleLockDialog;
-        AdMob.OnRewardedVideoShown += CloseShopLockDialog;
-
-
-        AdMob.OnRewardedVideoNotShown += PlayDeny;
-        AdMob.OnRewardedVideoNotShown += CloseRewardDialog;
-        AdMob.OnRewardedVideoNotShown += CloseSimpleLockDialog;
-        AdMob.OnRewardedVideoNotShown += CloseShopLockDialog;
 
         // May deactivate this object when AdMob has rewarded video turned off; the rest of Awake
         // still runs.
