@@ -250,21 +250,17 @@ public class MakeGame : MonoBehaviour
             if (player.transform.position == target.position)
                 isTurning = false;
 
-            currentDistance = Vector3.Distance(player.transform.position, target.position);;
+            currentDistance = Vector3.Distance(player.transform.position, target.position);
 
             // The boat leans for the first half of a lane change and straightens out in the second
             // half.
             if (fullDistanceTurn - currentDistance < halfDistanceTurn)
             {
-                Vector3 stepRotate = new Vector3(0, 0, activeGameItem.transform.rotation.eulerAngles.z + (stepTurnRotation * Time.deltaTime));
-                Quaternion newRotation = Quaternion.Euler(0, 0, stepRotate.z);
-                activeGameItem.transform.rotation = newRotation;
+                activeGameItem.transform.rotation = Quaternion.Euler(0, 0, activeGameItem.transform.rotation.eulerAngles.z + (stepTurnRotation * Time.deltaTime));
             }
             else
             {
-                Vector3 stepRotate = new Vector3(0, 0, activeGameItem.transform.rotation.eulerAngles.z - (stepTurnRotation * Time.deltaTime));
-                Quaternion newRotation = Quaternion.Euler(0, 0, stepRotate.z);
-                activeGameItem.transform.rotation = newRotation;
+                activeGameItem.transform.rotation = Quaternion.Euler(0, 0, activeGameItem.transform.rotation.eulerAngles.z - (stepTurnRotation * Time.deltaTime));
             }
         }
         else
